@@ -24,9 +24,9 @@ namespace FENLAVIA.ReSharperPlugin.Utils
   /// <summary>
   /// Reads and edits resx files through the editor document text, so unsaved edits are seen too.
   /// </summary>
-  public class ResxFileUtil
+  public static class ResxFileUtil
   {
-    public static IList<string> FindStringKeys(IProjectFile resxFile, string stringValue)
+    public static IList<string> FindStringKeys(this IProjectFile resxFile, string stringValue)
     {
       if (resxFile == null) throw new ArgumentNullException("resxFile");
 
@@ -163,7 +163,7 @@ namespace FENLAVIA.ReSharperPlugin.Utils
     /// <summary>
     /// Unlike FindStringKeys, exceptions here reach the caller.
     /// </summary>
-    public static string[] GetResourceKeySuggestions(IProjectFile file, string stringValue)
+    public static string[] GetResourceKeySuggestions(this IProjectFile file, string stringValue)
     {
       if (file == null) throw new ArgumentNullException("file");
 

@@ -130,9 +130,9 @@ namespace FENLAVIA.ReSharperPlugin.Utils
                             try
                             {
                                 CharSequence hexEscapeSequence = GetHexEscapeSequence(value, next + 1);
-                                // The hex digits are appended as Escape renders them, so "\x41"
-                                // yields the text "41", not the character they denote.
-                                builder.Append(Escape(hexEscapeSequence.Value));
+                                // The character the hex digits denote is appended, so "\x41"
+                                // yields "A".
+                                builder.Append(hexEscapeSequence.Value);
                                 // Moves past the 'x' plus its digits; for "\x41" Hex is "41", so i
                                 // advances by 3 and the loop adds 1.
                                 i += hexEscapeSequence.Hex.Length + 1;
@@ -149,7 +149,7 @@ namespace FENLAVIA.ReSharperPlugin.Utils
                             try
                             {
                                 CharSequence uEscapeSequence = GetUnicodeSmallEscapeSequence(value, next + 1);
-                                builder.Append(Escape(uEscapeSequence.Value));
+                                builder.Append(uEscapeSequence.Value);
                                 i += uEscapeSequence.Hex.Length + 1;
                             }
                             catch (Exception)
@@ -162,7 +162,7 @@ namespace FENLAVIA.ReSharperPlugin.Utils
                             try
                             {
                                 CharSequence capitalUEscapeSequence = GetUnicodeLargeEscapeSequence(value, next + 1);
-                                builder.Append(Escape(capitalUEscapeSequence.Value));
+                                builder.Append(capitalUEscapeSequence.Value);
                                 // \U consumes exactly eight digits, so i advances by 9.
                                 i += capitalUEscapeSequence.Hex.Length + 1;
                             }

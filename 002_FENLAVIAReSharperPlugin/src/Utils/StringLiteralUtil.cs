@@ -10,14 +10,14 @@ using JetBrains.ReSharper.Util;
 
 namespace FENLAVIA.ReSharperPlugin.Utils
 {   
-    public class StringLiteralUtil
+    public static class StringLiteralUtil
     {
         /// <summary>
         /// Returns the unescaped value, string.Empty for an expression that is not a constant
         /// string, or null when unescaping throws UnrecognizedEscapeSequence. Callers rely on null
         /// to reject the literal.
         /// </summary>
-        public static string GetValueSafety(ICSharpExpression literal)
+        public static string GetValueSafety(this ICSharpExpression literal)
         {
             try
             {
@@ -96,7 +96,7 @@ namespace FENLAVIA.ReSharperPlugin.Utils
             }
         }
 
-        public static void ReplaceStringLiteral(ILiteralExpression stringLiteral, ICSharpExpression expression)
+        public static void ReplaceStringLiteral(this ILiteralExpression stringLiteral, ICSharpExpression expression)
         {
             try
             {
@@ -125,7 +125,7 @@ namespace FENLAVIA.ReSharperPlugin.Utils
         /// Key name candidates come from the assignment target, then the enclosing declarations,
         /// then the words of the string. The set drops duplicates across the three sources.
         /// </summary>
-        public static string[] GetPropertyNameSuggestions(ILiteralExpression stringLiteral)
+        public static string[] GetPropertyNameSuggestions(this ILiteralExpression stringLiteral)
         {
             HashSet<string> suggestions = new HashSet<string>(20);
 

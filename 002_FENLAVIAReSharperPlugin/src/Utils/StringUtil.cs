@@ -4,9 +4,9 @@ using System.Text;
 
 namespace FENLAVIA.ReSharperPlugin.Utils
 {
-    public class StringUtil
+    public static class StringUtil
     {
-        public static bool EqualIgnoreCase(string s1, string s2)
+        public static bool EqualIgnoreCase(this string s1, string s2)
         {
             return string.Compare(s1, s2, StringComparison.InvariantCultureIgnoreCase) == 0;
         }
