@@ -18,6 +18,7 @@ namespace Sample
             Console.WriteLine("Bad \q escape");
             Console.WriteLine("Short \u12 escape");
             Console.WriteLine(@"C:\temp" + Title + Version);
+            Console.WriteLine(42);
         }
     }
 }

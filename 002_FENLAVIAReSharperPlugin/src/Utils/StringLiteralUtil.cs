@@ -257,7 +257,7 @@ namespace FENLAVIA.ReSharperPlugin.Utils
 
         public static bool IsEmptyLiteral(ILiteralExpression literal)
         {
-            return string.Empty == GetValueSafety(literal);
+            return IsStringLiteral(literal) && string.Empty == GetValueSafety(literal);
         }
 
         /// <summary>
