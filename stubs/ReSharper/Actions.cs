@@ -26,10 +26,7 @@ namespace JetBrains.ReSharper.ActionManagement
     public DataContext Put<T>(DataConstant<T> constant, T value) where T : class { data_[constant] = value; return this; }
   }
 
-  public class ActionPresentation
-  {
-    public string Text { get; set; }
-  }
+  public class ActionPresentation { }
 
   public delegate bool DelegateUpdate();
 

@@ -136,10 +136,10 @@ namespace JetBrains.ReSharper.Editor
   /// <summary>Opens project files as documents, once each, and saves them.</summary>
   public class DocumentManager
   {
-    private static readonly List<DocumentManager> instances_ = new List<DocumentManager>();
+    private static DocumentManager current_;
     private readonly Dictionary<IProjectFile, Document> documents_ = new Dictionary<IProjectFile, Document>();
 
-    public DocumentManager(ISolution solution) { instances_.Add(this); }
+    public DocumentManager(ISolution solution) { current_ = this; }
 
     public static DocumentManager GetInstance(ISolution solution) => ((Solution)solution).Documents;
 
@@ -167,11 +167,11 @@ namespace JetBrains.ReSharper.Editor
       return saved;
     }
 
+    /// <summary>Brings changes on disk into the open solution's documents.</summary>
     public static void ReloadAllFromDisk()
     {
-      foreach (DocumentManager manager in instances_)
-        foreach (Document document in manager.documents_.Values)
-          document.ReloadFromDisk();
+      foreach (Document document in current_.documents_.Values)
+        document.ReloadFromDisk();
     }
   }
 }

@@ -121,13 +121,14 @@ namespace JetBrains.ReSharper.Refactorings
   public class WizardForm : Form
   {
     private readonly ICustomPage page_;
-    private readonly Button next_ = new Button { Name = "btnNext", Text = "Next >", DialogResult = DialogResult.None };
+    private readonly Button next_ = new Button { Name = "btnNext", DialogResult = DialogResult.None };
     private readonly Label messages_ = new Label { Name = "lblMessages", Dock = DockStyle.Bottom, Height = 40, ForeColor = Color.DarkRed };
 
     public WizardForm(string title, ICustomPage page)
     {
       page_ = page;
       Text = title;
+      next_.Text = page is TextualChangesPage ? "Finish" : "Next >";
       Size = new Size(600, 520);
       var header = new Label { Dock = DockStyle.Top, Height = 40, Text = page.Title + Environment.NewLine + page.Description };
       var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, FlowDirection = FlowDirection.RightToLeft };

@@ -8,12 +8,11 @@ using JetBrains.ReSharper.Shell.Progress;
 
 namespace JetBrains.ReSharper.Util
 {
-  /// <summary>Event log of the host; events are written to stderr when RESHARPER_LOG is set.</summary>
+  /// <summary>The host's event log: events are not recorded, exceptions go to stderr.</summary>
   public static class Logger
   {
-    private static readonly bool enabled = Environment.GetEnvironmentVariable("RESHARPER_LOG") != null;
-    public static void BeginEvent(string name) { if (enabled) Console.Error.WriteLine("begin " + name); }
-    public static void EndEvent() { if (enabled) Console.Error.WriteLine("end"); }
+    public static void BeginEvent(string name) { }
+    public static void EndEvent() { }
     public static void LogException(string name, Exception e) { Console.Error.WriteLine(name + ": " + e); }
   }
 
@@ -208,20 +207,19 @@ namespace JetBrains.ReSharper.Shell.Progress
 
 namespace JetBrains.ReSharper.CodeInsight.Services.Util
 {
-  /// <summary>Global settings kept between runs in a small file (key=value lines).</summary>
+  /// <summary>Global settings kept between runs in a small file (key=value lines), by default in the
+  /// user's application data; RESHARPER_SETTINGS names another file.</summary>
   public class GlobalSettingsTable
   {
-    public static readonly GlobalSettingsTable Instance = new GlobalSettingsTable(
-      Environment.GetEnvironmentVariable("RESHARPER_SETTINGS") ??
-      Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ReSharperStandIn", "settings.txt"));
+    public static readonly GlobalSettingsTable Instance = new GlobalSettingsTable();
 
-    private readonly string path_;
-    public GlobalSettingsTable(string path) { path_ = path; }
+    private static string SettingsPath => Environment.GetEnvironmentVariable("RESHARPER_SETTINGS") ??
+      Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ReSharperStandIn", "settings.txt");
 
     public bool GetBoolean(string key, bool defaultValue)
     {
-      if (File.Exists(path_))
-        foreach (string line in File.ReadAllLines(path_))
+      if (File.Exists(SettingsPath))
+        foreach (string line in File.ReadAllLines(SettingsPath))
           if (line.StartsWith(key + "=", StringComparison.Ordinal))
             return bool.Parse(line.Substring(key.Length + 1));
       return defaultValue;
@@ -230,13 +228,13 @@ namespace JetBrains.ReSharper.CodeInsight.Services.Util
     public void SetBoolean(string key, bool value)
     {
       var lines = new List<string>();
-      if (File.Exists(path_))
-        foreach (string line in File.ReadAllLines(path_))
+      if (File.Exists(SettingsPath))
+        foreach (string line in File.ReadAllLines(SettingsPath))
           if (!line.StartsWith(key + "=", StringComparison.Ordinal))
             lines.Add(line);
       lines.Add(key + "=" + value);
-      Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path_)));
-      File.WriteAllLines(path_, lines);
+      Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(SettingsPath)));
+      File.WriteAllLines(SettingsPath, lines);
     }
   }
 }
