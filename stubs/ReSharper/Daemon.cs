@@ -13,11 +13,11 @@ using JetBrains.ReSharper.Util;
 
 namespace JetBrains.ReSharper.Daemon
 {
-  public enum Severity { DO_NOT_SHOW, HINT, SUGGESTION, WARNING, ERROR }
+  public enum Severity { DO_NOT_SHOW, WARNING, ERROR }
 
-  public enum OverlapResolvePolicy { NONE, WARNING, ERROR }
+  public enum OverlapResolvePolicy { WARNING, ERROR }
 
-  public enum ErrorStripeRequest { NONE, STRIPE, STRIPE_AND_ERRORS }
+  public enum ErrorStripeRequest { STRIPE_AND_ERRORS }
 
   public interface IHighlighting
   {
@@ -108,7 +108,6 @@ namespace JetBrains.ReSharper.Daemon.CSharp.Stages
   public abstract class CSharpDaemonStageProcessBase : IDaemonStageProcess, IRecursiveElementProcessor
   {
     private readonly List<IHighlighting> highlightings_ = new List<IHighlighting>();
-    private readonly List<TextRange> rehighlighted_ = new List<TextRange>();
 
     protected CSharpDaemonStageProcessBase(IDaemonProcess process) { DaemonProcess = process; }
 
@@ -135,7 +134,8 @@ namespace JetBrains.ReSharper.Daemon.CSharp.Stages
 
     protected void AddHighlighting(IHighlighting highlighting) => highlightings_.Add(highlighting);
 
-    protected void AddRehighlightedRange(TextRange range) => rehighlighted_.Add(range);
+    /// <summary>The host runs the process over whole files, so a rehighlighted range needs no bookkeeping.</summary>
+    protected void AddRehighlightedRange(TextRange range) { }
   }
 }
 

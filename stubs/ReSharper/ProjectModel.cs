@@ -43,9 +43,9 @@ namespace JetBrains.ReSharper.ProjectModel
     public string Name { get; }
   }
 
-  public enum ProjectItemKind { PROJECT, PHYSICAL_FOLDER, FILE }
+  public enum ProjectItemKind { FILE }
 
-  public enum BuildAction { NONE, COMPILE, EMBEDDED_RESOURCE, CONTENT }
+  public enum BuildAction { NONE, COMPILE, EMBEDDED_RESOURCE }
 
   public enum EnsureWritableResult { SUCCESS, FAILURE }
 
@@ -193,8 +193,7 @@ namespace JetBrains.ReSharper.ProjectModel
       string include = item.GetAttribute("Include").Replace('\\', '/');
       Location = new FileSystemPath(System.IO.Path.Combine(project.Location.FullPath, include));
       BuildAction = item.LocalName == "Compile" ? BuildAction.COMPILE
-        : item.LocalName == "EmbeddedResource" ? BuildAction.EMBEDDED_RESOURCE
-        : item.LocalName == "Content" ? BuildAction.CONTENT : BuildAction.NONE;
+        : item.LocalName == "EmbeddedResource" ? BuildAction.EMBEDDED_RESOURCE : BuildAction.NONE;
     }
 
     public string Metadata(string name)

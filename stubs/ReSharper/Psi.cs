@@ -20,10 +20,7 @@ namespace JetBrains.ReSharper.Psi
     public string StringValue() => string_;
   }
 
-  public interface IDeclaredElement
-  {
-    string ShortName { get; }
-  }
+  public interface IDeclaredElement { }
 
   public interface ITypeElement : IDeclaredElement { }
 
@@ -37,11 +34,7 @@ namespace JetBrains.ReSharper.Psi
     IParametersOwner ContainingParametersOwner { get; }
   }
 
-  public sealed class PsiLanguageType
-  {
-    public PsiLanguageType(string name) { Name = name; }
-    public string Name { get; }
-  }
+  public sealed class PsiLanguageType { }
 
   public sealed class DeclaredElementPresenterStyle { }
 
@@ -179,7 +172,7 @@ namespace JetBrains.ReSharper.Psi.CSharp
 {
   public static class CSharpLanguageService
   {
-    public static readonly PsiLanguageType CSHARP = new PsiLanguageType("CSHARP");
+    public static readonly PsiLanguageType CSHARP = new PsiLanguageType();
   }
 
   /// <summary>Makes detached expressions from text; "$0", "$1"... stand for the names of the given elements.</summary>

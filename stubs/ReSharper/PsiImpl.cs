@@ -98,8 +98,6 @@ namespace JetBrains.ReSharper.Psi.Impl
     public ITreeNode NextSibling => Wrap(Node.Value.GetNextSibling());
 
     protected ITreeNode Wrap(SyntaxNodeOrToken node) => node.RawKind == 0 ? null : CSharpFile.Wrap(file_, node);
-
-    public override string ToString() => GetType().Name + " " + GetText();
   }
 }
 
@@ -276,12 +274,10 @@ namespace JetBrains.ReSharper.Psi.CSharp.Impl
   {
     public DeclaredElement(SyntaxNode declaration)
     {
-      ShortName = NameOf(declaration);
       IsProperty = declaration is PropertyDeclarationSyntax;
       QualifiedName = string.Join(".", declaration.AncestorsAndSelf().Reverse().Select(NameOf).Where(name => name != null));
     }
 
-    public string ShortName { get; }
     public string QualifiedName { get; }
     public bool IsProperty { get; }
 

@@ -27,7 +27,6 @@ namespace JetBrains.ReSharper.Util
     public bool IsValid => StartOffset >= 0 && EndOffset >= StartOffset;
     public bool IsEmpty => Length == 0;
     public TextRange Join(TextRange other) => new TextRange(Math.Min(StartOffset, other.StartOffset), Math.Max(EndOffset, other.EndOffset));
-    public override string ToString() => "(" + StartOffset + "," + EndOffset + ")";
   }
 
   public struct CharArrayRange
