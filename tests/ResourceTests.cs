@@ -43,6 +43,21 @@ namespace FENLAVIA.ReSharperPlugin.Tests
       }
     }
 
+    [Fact]
+    public void AResxThatCannotBeReadIsTreatedAsNoMatch()
+    {
+      using (var sample = new SampleProject())
+      {
+        sample.Write(Path.Combine("Properties", "Broken.resx"), "<root><data name=\"X\"><value>oops</value></data");
+        string item = "<EmbeddedResource Include=\"Properties\\Resources.resx\">";
+        sample.Write("Sample.csproj", sample.Read("Sample.csproj").Replace(item,
+          "<EmbeddedResource Include=\"Properties\\Broken.resx\"><Generator>ResXFileCodeGenerator</Generator></EmbeddedResource>\n    " + item));
+
+        Assert.Contains("Replace by Sample.Properties.Resources.Greeting", sample.Host("actions", sample.FullPath("Program.cs"), "15:32"));
+        Assert.Contains("Use System.String.Empty", sample.Host("actions", sample.FullPath("Program.cs"), "17:42"));
+      }
+    }
+
     [Theory]
     [InlineData("<Generator>ResXFileCodeGenerator</Generator>", "")]
     [InlineData("EmbeddedResource", "None")]

@@ -346,7 +346,7 @@ namespace FENLAVIA.ReSharperPlugin.Refactoring.UI
           foreach (ResxFileItem resxFileItem in cmbResourceFile.Items)
           {
             ICollection<string> findStringKeys = resxFileItem.File.FindStringKeys(valueSafety);
-            if (findStringKeys.Count > 0)
+            if (findStringKeys != null && findStringKeys.Count > 0)
             {
               cmbResourceFile.SelectedItem = resxFileItem;
               return true;
