@@ -103,7 +103,7 @@ namespace FENLAVIA.ReSharperPlugin.ContextActions
         {
           foreach (var file in files)
           {
-            foreach (var stringKey in file.Key.FindStringKeys(findStringKey) ?? new string[0])
+            foreach (var stringKey in file.Key.FindStringKeys(findStringKey) ?? EmptyArray<string>.Instance)
             {
               // Resx files without a generated code file cannot supply a property, so their
               // matching keys are skipped.
