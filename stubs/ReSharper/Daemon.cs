@@ -15,7 +15,7 @@ namespace JetBrains.ReSharper.Daemon
 {
   public enum Severity { DO_NOT_SHOW, WARNING, ERROR }
 
-  public enum OverlapResolvePolicy { WARNING, ERROR }
+  public enum OverlapResolvePolicy { WARNING }
 
   public enum ErrorStripeRequest { STRIPE_AND_ERRORS }
 

@@ -34,8 +34,9 @@ namespace FENLAVIA.ReSharperPlugin.ContextActions
         DocumentManager documentManager = DocumentManager.GetInstance(solution);
         IProjectFile projectFile = documentManager.GetProjectFile(textControl.Document);
         var resxFiles = new Dictionary<IProjectFile, IProjectFile>();
-        // Only the project owning the open document is searched, not the whole solution.
-        List<IProjectFile> searchedResxFiles = ResxFileUtil.FindAllResxFiles(projectFile.GetProject());
+        // Only the project owning the open document is searched, not the whole solution; a document
+        // of no project has no project file, so nothing is searched.
+        List<IProjectFile> searchedResxFiles = projectFile != null ? ResxFileUtil.FindAllResxFiles(projectFile.GetProject()) : new List<IProjectFile>();
 
         foreach (IProjectFile resxFile in searchedResxFiles)
         {

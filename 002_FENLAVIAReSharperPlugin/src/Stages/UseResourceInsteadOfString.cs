@@ -72,7 +72,7 @@ namespace FENLAVIA.ReSharperPlugin.Stages
         {
             get
             {
-                return OverlapResolvePolicy.ERROR;
+                return OverlapResolvePolicy.WARNING;
             }
         }
 
