@@ -27,12 +27,12 @@ namespace FENLAVIA.ReSharperPlugin
 
         private static void ReInitReSharperMenu()
         {
-            // Opened writable; only the current user's hive is touched.
-            RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\8.0", true);
+            // Opened writable and closed when done; only the current user's hive is touched.
             // Only a present value is deleted, because DeleteValue throws when the name is absent;
             // a missing key or flag is left alone.
-            if (key != null && key.GetValue("ReSharper_OneTimeInitializationDoneForBuild", null) != null)
-                key.DeleteValue("ReSharper_OneTimeInitializationDoneForBuild");
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\8.0", true))
+                if (key != null && key.GetValue("ReSharper_OneTimeInitializationDoneForBuild", null) != null)
+                    key.DeleteValue("ReSharper_OneTimeInitializationDoneForBuild");
         }
     }
 }
