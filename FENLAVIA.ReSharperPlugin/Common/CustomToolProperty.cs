@@ -31,24 +31,23 @@ namespace FENLAVIA.ReSharperPlugin.Common
 
                 ISolution solution = projectFile.GetSolution();
                 IVsHierarchy hierarchy;
-                var itemId = 0U;
+                uint itemId;
                 ProjectModelSynchronizer synchronizer = ProjectModelSynchronizer.GetInstance(solution);
 
                 synchronizer.GetHierarchyAndItemIDByProjectItem(projectFile, out hierarchy, out itemId);
                 if (hierarchy != null)
                 {
-                    var objectOut = new object();
+                    object objectOut;
 
                     // The item's automation object is fetched by property ID; if it is not a
                     // ProjectItem an empty string is returned.
-                    hierarchy.GetProperty(itemId, -2027, out objectOut);
+                    hierarchy.GetProperty(itemId, (int)__VSHPROPID.VSHPROPID_ExtObject, out objectOut);
                     var projectItem = objectOut as ProjectItem;
                     if (projectItem != null)
                     {
                         try
                         {
-                            object value = projectItem.Properties.Item(NAME).Value;
-                            return (string)value;
+                            return (string)projectItem.Properties.Item(NAME).Value;
                         }
                         catch (Exception)
                         {
@@ -76,7 +75,7 @@ namespace FENLAVIA.ReSharperPlugin.Common
 
                 ISolution solution = projectFile.GetSolution();
                 IVsHierarchy hierarchy;
-                var itemId = 0U;
+                uint itemId;
                 ProjectModelSynchronizer synchronizer = ProjectModelSynchronizer.GetInstance(solution);
 
                 synchronizer.GetHierarchyAndItemIDByProjectItem(projectFile, out hierarchy, out itemId);
@@ -84,15 +83,15 @@ namespace FENLAVIA.ReSharperPlugin.Common
                     return;
 
                 object objectOut;
-                hierarchy.GetProperty(itemId, -2027, out objectOut);
+                hierarchy.GetProperty(itemId, (int)__VSHPROPID.VSHPROPID_ExtObject, out objectOut);
 
-                var projectItem1 = objectOut as ProjectItem;
+                var projectItem = objectOut as ProjectItem;
 
-                if (projectItem1 != null)
+                if (projectItem != null)
                 {
                     // Direct cast: throws if the item's Object is not a VSProjectItem.
-                    var projectItem2 = (VSProjectItem)projectItem1.Object;
-                    projectItem2.RunCustomTool();
+                    var vsProjectItem = (VSProjectItem)projectItem.Object;
+                    vsProjectItem.RunCustomTool();
                 }
 
                 // After generation, file changes are committed and PSI caches rebuilt and waited

@@ -258,13 +258,12 @@ namespace JetBrains.VSAddin.ProjectModel
   /// <summary>Visual Studio's hierarchy over the project; item ids are the indexes of the project's files.</summary>
   internal class VsHierarchy : IVsHierarchy
   {
-    private const int VSHPROPID_ExtObject = -2027;
     private readonly Project project_;
     public VsHierarchy(Project project) { project_ = project; }
 
     public int GetProperty(uint itemid, int propid, out object pvar)
     {
-      pvar = propid == VSHPROPID_ExtObject && itemid < project_.Files.Count ? new DteProjectItem(project_.Files[(int)itemid]) : null;
+      pvar = propid == (int)__VSHPROPID.VSHPROPID_ExtObject && itemid < project_.Files.Count ? new DteProjectItem(project_.Files[(int)itemid]) : null;
       return pvar == null ? -2147467259 : 0;
     }
 
