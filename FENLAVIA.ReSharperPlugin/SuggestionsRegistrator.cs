@@ -3,6 +3,7 @@ using JetBrains.ReSharper.Daemon;
 using JetBrains.ReSharper.Psi.CSharp.Impl;
 using JetBrains.ReSharper.Psi.CSharp.Parsing;
 using JetBrains.ReSharper.Shell;
+using FENLAVIA.ReSharperPlugin.Stages;
 
 namespace FENLAVIA.ReSharperPlugin
 {
@@ -17,15 +18,12 @@ namespace FENLAVIA.ReSharperPlugin
     public void Init()
     {
       HighlightingSettingsManager settings = HighlightingSettingsManager.Instance;
-      // This ID must match StringCouldBeMoveToResource.SEVERITY_ID, or that highlighting cannot
-      // read its configured severity.
-      settings.RegisterConfigurableSeverity("StringCouldBeMoveToResource", LOCALIZATION_GROUP,
+      settings.RegisterConfigurableSeverity(StringCouldBeMoveToResource.SEVERITY_ID, LOCALIZATION_GROUP,
                                    "String literal could moved to resource",
                                    "String literal could moved to resx file and accessing to them by resource class wrapper.",
                                    Severity.WARNING);
 
-      // The ID is passed as a literal here; highlightings using it must spell it the same way.
-      settings.RegisterConfigurableSeverity("InvalidStringLiteral", LOCALIZATION_GROUP,
+      settings.RegisterConfigurableSeverity(InvalidStringLiteral.SEVERITY_ID, LOCALIZATION_GROUP,
                                    "String literal is invalid",
                                    "String literal contains invalid escape sequance and etc.",
                                    Severity.ERROR);

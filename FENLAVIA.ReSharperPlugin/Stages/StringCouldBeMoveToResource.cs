@@ -14,8 +14,7 @@ namespace FENLAVIA.ReSharperPlugin.Stages
   internal class StringCouldBeMoveToResource : IConfigurableSeverityHighlighting
   {
     /// <summary>
-    /// Must match the ID registered in SuggestionsRegistrator.Init, or the severity lookup will not
-    /// find the configured entry.
+    /// The ID that SuggestionsRegistrator.Init registers the severity under.
     /// </summary>
     internal const string SEVERITY_ID = "StringCouldBeMoveToResource";
 
