@@ -49,7 +49,7 @@ namespace FENLAVIA.ReSharperPlugin.Refactoring
             }
 
             stringLiteral_ = stringLiteral;
-            title_ = string.Format("Move string to resource file.");
+            title_ = "Move string to resource file.";
             initialPage_ = new MoveStringToResourceInitialPage(this);
             // Starts empty so Execute and the progress count work even if SetParameters is never
             // called.
@@ -279,7 +279,7 @@ namespace FENLAVIA.ReSharperPlugin.Refactoring
 
             try
             {
-                Logger.BeginEvent("ReSharperPlugin::MoveStringToResourceWorkflow::PreExecute");
+                Logger.BeginEvent("ReSharperPlugin::MoveStringToResourceWorkflow::Execute");
 
                 if (!IsCanceledByUser(progressIndicator))
                 {
@@ -344,13 +344,13 @@ namespace FENLAVIA.ReSharperPlugin.Refactoring
         {
             if (resourceProperty_ != null && SearchSameStrings)
             {
-                foreach(StringLiteralChange changes in Changes)
+                foreach(StringLiteralChange change in Changes)
                 {
                     if (!IsCanceledByUser(progressIndicator))
                     {
-                        if (changes.Included && changes.RangeMarker.IsValid)
+                        if (change.Included && change.RangeMarker.IsValid)
                         {
-                            StringLiteralUtil.ReplaceStringLiteral(changes.Expression, expression);
+                            StringLiteralUtil.ReplaceStringLiteral(change.Expression, expression);
                         }
 
                         progressIndicator.Advance(1.0);    

@@ -190,8 +190,7 @@ namespace FENLAVIA.ReSharperPlugin.Utils
     }
 
     /// <summary>
-    /// Returns keys whose value equals stringValue. stringKeys is filled but not used in the
-    /// result.
+    /// Returns keys whose value equals stringValue.
     /// </summary>
     public static string[] GetResourceKeySuggestions(TextReader reader, string stringValue, string folderPath)
     {
@@ -200,8 +199,6 @@ namespace FENLAVIA.ReSharperPlugin.Utils
       try
       {
         Logger.BeginEvent("ReSharperPlugin::ResxFileUtil::GetResourceKeySuggestions");
-
-        var stringKeys = new HashSet<string>(100);
 
         using (var resourceReader = new ResXResourceReader(reader))
         {
@@ -214,8 +211,6 @@ namespace FENLAVIA.ReSharperPlugin.Utils
 
             if (StringUtil.Equal(value, stringValue))
               keysStringMatch.Add(key);
-
-            stringKeys.Add(key);
           }
         }
       }
@@ -237,23 +232,23 @@ namespace FENLAVIA.ReSharperPlugin.Utils
       {
         Logger.BeginEvent("ReSharperPlugin::ResxFileUtil::AddStringToResxFile");
 
-        var xmlWorksheet = new XmlDocument();
+        var xmlDocument = new XmlDocument();
         // A null resolver means no external DTD or entities are fetched while parsing.
-        xmlWorksheet.XmlResolver = null;
+        xmlDocument.XmlResolver = null;
         DocumentManager documentManager = DocumentManager.GetInstance(resourceFile.GetSolution());
         IDocument doc = documentManager.GetDocument(resourceFile);
 
         using (ReadLockCookie.Create())
         {
           using (var stringReader = new StringReader(doc.GetText()))
-            xmlWorksheet.Load(stringReader);
+            xmlDocument.Load(stringReader);
 
-          XmlNode xmlData = xmlWorksheet.SelectSingleNode("root");
+          XmlNode xmlData = xmlDocument.SelectSingleNode("root");
           if (xmlData != null)
           {
-            XmlElement xmlNewElement = xmlWorksheet.CreateElement("data");
+            XmlElement xmlNewElement = xmlDocument.CreateElement("data");
 
-            XmlAttribute xmlNewAttribute = xmlWorksheet.CreateAttribute("name");
+            XmlAttribute xmlNewAttribute = xmlDocument.CreateAttribute("name");
             xmlNewAttribute.InnerText = key;
             xmlNewElement.Attributes.Append(xmlNewAttribute);
 
@@ -261,13 +256,13 @@ namespace FENLAVIA.ReSharperPlugin.Utils
             // spaces survive.
             if (!string.IsNullOrEmpty(value))
             {
-              XmlAttribute xmlNewAttribute2 = xmlWorksheet.CreateAttribute("xml:space",
-                xmlWorksheet.GetNamespaceOfPrefix("xml"));
-              xmlNewAttribute2.InnerText = "preserve";
-              xmlNewElement.Attributes.Append(xmlNewAttribute2);
+              XmlAttribute xmlSpaceAttribute = xmlDocument.CreateAttribute("xml:space",
+                xmlDocument.GetNamespaceOfPrefix("xml"));
+              xmlSpaceAttribute.InnerText = "preserve";
+              xmlNewElement.Attributes.Append(xmlSpaceAttribute);
             }
 
-            XmlElement valueElement = xmlWorksheet.CreateElement("value");
+            XmlElement valueElement = xmlDocument.CreateElement("value");
             valueElement.InnerText = value;
             xmlNewElement.AppendChild(valueElement);
             xmlData.AppendChild(xmlNewElement);
@@ -279,7 +274,7 @@ namespace FENLAVIA.ReSharperPlugin.Utils
           using (var xmlTextWriter = new XmlResxWriter(stringWriter))
           {
             xmlTextWriter.Formatting = System.Xml.Formatting.Indented;
-            xmlWorksheet.WriteTo(xmlTextWriter);
+            xmlDocument.WriteTo(xmlTextWriter);
           }
 
           // The whole document is replaced, so the file is reformatted with indentation as well as
@@ -427,7 +422,7 @@ namespace FENLAVIA.ReSharperPlugin.Utils
       
       try
       {
-        Logger.BeginEvent("ReSharperPlugin::MoveStringToResourceWorkflow::GetResourcePropertyAccessExpression");
+        Logger.BeginEvent("ReSharperPlugin::ResxFileUtil::GetResourcePropertyAccessExpression");
 
         IProjectFile codeFile = ResxFileUtil.FindGeneratedCodeFile(resourceFile);
         if (codeFile != null)
@@ -455,7 +450,7 @@ namespace FENLAVIA.ReSharperPlugin.Utils
 
       try
       {
-        Logger.BeginEvent("ReSharperPlugin::MoveStringToResourceWorkflow::GetResourcePropertyAccessExpression");
+        Logger.BeginEvent("ReSharperPlugin::ResxFileUtil::GetPropertyAccessExpression");
 
         PsiManager psiManager = PsiManager.GetInstance(solution);
         IFile psiFile = psiManager.GetPsiFile(codeFile);
