@@ -98,12 +98,12 @@ namespace FENLAVIA.ReSharperPlugin.ContextActions
       bulbItems_.Clear();
       if (StringLiteralUtil.IsValidStringLiteral(stringLiteral_))
       {
-        string findStringKey = stringLiteral_.GetValueSafety();
-        if (findStringKey != null)
+        string literalValue = stringLiteral_.GetValueSafety();
+        if (literalValue != null)
         {
           foreach (var file in files)
           {
-            foreach (var stringKey in file.Key.FindStringKeys(findStringKey) ?? EmptyArray<string>.Instance)
+            foreach (var stringKey in file.Key.FindStringKeys(literalValue) ?? EmptyArray<string>.Instance)
             {
               // Resx files without a generated code file cannot supply a property, so their
               // matching keys are skipped.

@@ -63,9 +63,8 @@ namespace FENLAVIA.ReSharperPlugin.ContextActions
                 // Replacing a tree node needs the write lock.
                 using (WriteLockCookie.Create())
                 {
-                    ICSharpExpression text =
-                        Provider.ElementFactory.CreateExpression("System.String.Empty");
-                    StringLiteralUtil.ReplaceStringLiteral(stringLiteral_, text);
+                    StringLiteralUtil.ReplaceStringLiteral(stringLiteral_,
+                        Provider.ElementFactory.CreateExpression("System.String.Empty"));
                 }
             }
             finally

@@ -66,13 +66,13 @@ namespace FENLAVIA.ReSharperPlugin.Utils
             try
             {
                 Logger.BeginEvent("ReSharperPlugin::PsiUtil::GetExpressionInRange");
-                TextRange tempRange = file.Translate(range);
+                TextRange treeRange = file.Translate(range);
 
-                if (tempRange.IsValid)
+                if (treeRange.IsValid)
                 {
-                    ITokenNode startToken = (ITokenNode)file.FindTokenAt(tempRange.StartOffset);
+                    ITokenNode startToken = (ITokenNode)file.FindTokenAt(treeRange.StartOffset);
                     // EndOffset is exclusive, so the last covered character is at EndOffset - 1.
-                    ITokenNode endToken = (ITokenNode)file.FindTokenAt(tempRange.EndOffset - 1);
+                    ITokenNode endToken = (ITokenNode)file.FindTokenAt(treeRange.EndOffset - 1);
 
                     while (startToken != null && IsTokenSkipped())
                     {
@@ -235,9 +235,7 @@ namespace FENLAVIA.ReSharperPlugin.Utils
                 return null;
             }
 
-            ITokenNode tokenNode = (ITokenNode)element.ToTreeNode();
-
-            return FindLargestExpression(tokenNode, lineStart);
+            return FindLargestExpression(element.ToTreeNode(), lineStart);
         }
 
         /// <summary>

@@ -129,27 +129,27 @@ namespace FENLAVIA.ReSharperPlugin.Utils
         {
             HashSet<string> suggestions = new HashSet<string>(20);
 
-            suggestions.AddAll(GetSuggestionsFromRefernces(stringLiteral));
+            suggestions.AddAll(GetSuggestionsFromReferences(stringLiteral));
             suggestions.AddAll(GetSuggestionsFromDeclarations(stringLiteral));
             suggestions.AddAll(GetSuggestionsFromString(stringLiteral));
 
             return suggestions.ToArray();
         }
 
-        private static ICollection<string> GetSuggestionsFromRefernces(ILiteralExpression stringLiteral)
+        private static ICollection<string> GetSuggestionsFromReferences(ILiteralExpression stringLiteral)
         {
             HashSet<string> suggestions = new HashSet<string>();
 
-            IAssignmentExpression assigment = stringLiteral.GetContainingElement<IAssignmentExpression>(false);
+            IAssignmentExpression assignment = stringLiteral.GetContainingElement<IAssignmentExpression>(false);
 
-            if (assigment != null)
+            if (assignment != null)
             {
-                var text = assigment.Dest.GetText();
+                var text = assignment.Dest.GetText();
                 // For example a target written as "a.b.title" gives the names "ABTitle", "BTitle"
                 // and "Title", shortest first once sorted.
-                string[] destianationFQ = JetBrains.ReSharper.Util.StringUtil.SplitFQName(text);
+                string[] destinationFQ = JetBrains.ReSharper.Util.StringUtil.SplitFQName(text);
 
-                return SortByLength(GetNames(destianationFQ));
+                return SortByLength(GetNames(destinationFQ));
             }
 
             return suggestions;
@@ -159,8 +159,8 @@ namespace FENLAVIA.ReSharperPlugin.Utils
         {
             HashSet<string> suggestions = new HashSet<string>(2);
 
-            suggestions.AddAll(GetSuggestionsFromDecration<ILocalVariableDeclaration>(stringLiteral));
-            suggestions.AddAll(GetSuggestionsFromDecration<IPropertyDeclaration>(stringLiteral));
+            suggestions.AddAll(GetSuggestionsFromDeclaration<ILocalVariableDeclaration>(stringLiteral));
+            suggestions.AddAll(GetSuggestionsFromDeclaration<IPropertyDeclaration>(stringLiteral));
 
             return SortByLength(suggestions);
         }
@@ -173,7 +173,7 @@ namespace FENLAVIA.ReSharperPlugin.Utils
             return suggestions;
         }
 
-        private static ICollection<string> GetSuggestionsFromDecration<T>(ILiteralExpression stringLiteral) where T : IDeclaration
+        private static ICollection<string> GetSuggestionsFromDeclaration<T>(ILiteralExpression stringLiteral) where T : IDeclaration
         {
             HashSet<string> suggestions = new HashSet<string>(2);
             string suggestion = string.Empty;

@@ -110,14 +110,12 @@ namespace FENLAVIA.ReSharperPlugin.Visitors
             {
                 progressIndicator.Start(counter.FileCount);
 
-                // Create counter
-                var literalUsageCounter = new StringLiteralSearcher(text,
+                var literalSearcher = new StringLiteralSearcher(text,
                     excludeLiteral, progressIndicator);
 
-                // Run count
-                scope.Accept(literalUsageCounter);
+                scope.Accept(literalSearcher);
 
-                return literalUsageCounter.textOccurences_;
+                return literalSearcher.textOccurences_;
             }
             finally
             {

@@ -340,13 +340,13 @@ namespace FENLAVIA.ReSharperPlugin.Refactoring.UI
       try
       {
         Logger.BeginEvent("ReSharperPlugin::MoveStringToResourceInitialPage::ConfirmBeforeShow");
-        string valueSafety = workflow_.StringLiteral.GetValueSafety();
-        if (valueSafety != null)
+        string literalValue = workflow_.StringLiteral.GetValueSafety();
+        if (literalValue != null)
         {
           foreach (ResxFileItem resxFileItem in cmbResourceFile.Items)
           {
-            ICollection<string> findStringKeys = resxFileItem.File.FindStringKeys(valueSafety);
-            if (findStringKeys != null && findStringKeys.Count > 0)
+            ICollection<string> stringKeys = resxFileItem.File.FindStringKeys(literalValue);
+            if (stringKeys != null && stringKeys.Count > 0)
             {
               cmbResourceFile.SelectedItem = resxFileItem;
               return true;
@@ -489,11 +489,11 @@ namespace FENLAVIA.ReSharperPlugin.Refactoring.UI
           // Values are shown escaped so line breaks and quotes stay visible in one grid row.
           dgvResourceStrings.Rows.Add(pair.Key, StringLiteralConverter.Escape(pair.Value));
         }
-        string val = Workflow.StringLiteral.GetValueSafety();
+        string literalValue = Workflow.StringLiteral.GetValueSafety();
         // Existing keys for the same value come first, so the default selection reuses a present
         // key before a new name.
-        if (val != null)
-          cmbResourceKey.Items.AddRange(resxFileItem.File.GetResourceKeySuggestions(val));
+        if (literalValue != null)
+          cmbResourceKey.Items.AddRange(resxFileItem.File.GetResourceKeySuggestions(literalValue));
         cmbResourceKey.Items.AddRange(Workflow.StringLiteral.GetPropertyNameSuggestions());
         if (cmbResourceKey.Items.Count > 0)
           cmbResourceKey.SelectedIndex = 0;
